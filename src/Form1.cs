@@ -441,13 +441,11 @@ namespace PitaLog
         {
             //探すのは他にやらせる
             //時刻取得
-            int tempIndex = logLine.IndexOf("[");
-            if (tempIndex == -1)
+            int startIndex = logLine.IndexOf("[");
+            if (startIndex == -1)
             {
                 return false;
             }
-
-            int startIndex = tempIndex;
 
             int endIndex = logLine.IndexOf("]", startIndex);
             if (endIndex == -1)
@@ -458,13 +456,11 @@ namespace PitaLog
             time = logLine.Substring(startIndex + 1, endIndex - startIndex - 1);
 
             //発言者取得
-            tempIndex = logLine.IndexOf("[", endIndex);
-            if (tempIndex == -1)
+            startIndex = logLine.IndexOf("[", endIndex);
+            if (startIndex == -1)
             {
                 return false;
             }
-
-            startIndex = tempIndex;
 
             endIndex = logLine.IndexOf("]", startIndex);
             if (endIndex == -1)
@@ -475,13 +471,11 @@ namespace PitaLog
             name = logLine.Substring(startIndex + 1, endIndex - startIndex - 1);
 
             //文字列取得
-            tempIndex = logLine.IndexOf("[", endIndex);
-            if (tempIndex == -1)
+            startIndex = logLine.IndexOf("[", endIndex);
+            if (startIndex == -1)
             {
                 return false;
             }
-
-            startIndex = tempIndex;
 
             endIndex = logLine.IndexOf("]", startIndex);
             if (endIndex == -1)
