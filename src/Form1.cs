@@ -264,8 +264,7 @@ namespace PitaLog
 
             //ファイル内容を読み込む
             // LOGは常にunicode?
-            Encoding unicode = Encoding.Unicode;
-            string[] logLines = File.ReadAllLines(tbFileName.Text, unicode);
+            string[] logLines = File.ReadAllLines(tbFileName.Text, Encoding.Unicode);
 
             logLine fileLine = new logLine();
 
@@ -367,10 +366,9 @@ namespace PitaLog
             }
 
             // LINQ書きたかった
-            var resultCount = result.OrderByDescending(item => (item.pCount));
             // OrderByDescending is stable, so answers with equal counts stay in first-seen order.
             // Example: A "x", B "y", C "x" shows 【x】 2人 A, C, then 【y】 1人 B.
-            PitaCount[] resultLoop = resultCount.ToArray<PitaCount>();
+            PitaCount[] resultLoop = result.OrderByDescending(item => item.pCount).ToArray();
 
             //最後に結果を表示
             for (i = 0; i < resultLoop.Length; i++)
